@@ -49,6 +49,8 @@ namespace VersionGenerator
             }
             catch
             {
+                _configDoc.RemoveAll();
+
                 if (!getVersion)
                 {
                     Console.WriteLine("Config file not found ... creating new one");
