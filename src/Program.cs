@@ -32,6 +32,11 @@ namespace VersionGenerator
                 }
             }
             
+            if (xml.Length == 0)
+            {
+                Console.Error.WriteLine("Usage: VersionGenerator <config.xml> [nowrite] [getversion]");
+                return 1;
+            }
 
             new VersionGenerator(xml, noWrite, getversion);
 

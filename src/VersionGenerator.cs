@@ -45,7 +45,7 @@ namespace VersionGenerator
             // config, which then replaces the file on disk.
             try
             {
-                _configDoc.Load(strDir + xmlFilename);
+                _configDoc.Load(Path.Combine(strDir, xmlFilename));
             }
             catch
             {
@@ -97,7 +97,7 @@ namespace VersionGenerator
                 eRoot.AppendChild(eHeaderExclusionName);
                 eRoot.AppendChild(eNameSpace);
 
-                _configDoc.Save(strDir + xmlFilename);
+                _configDoc.Save(Path.Combine(strDir, xmlFilename));
             }
 
             // The created or loaded document is read the same way from here on, so a new config
@@ -161,8 +161,8 @@ namespace VersionGenerator
             }
 
             // Without an output filename the method returns before the final save, so the
-            // incremented build number is not written back.
-            if (eOutputFilename.InnerText.Length == 0)
+            // incremented build number is not written back; getversion still prints the version.
+            if ((eOutputFilename == null || eOutputFilename.InnerText.Length == 0) && !getVersion)
             {
                 return;
             }
@@ -173,11 +173,11 @@ namespace VersionGenerator
             // still saving the raised build number below.
             if (!noWrite && !getVersion)
             {
-                sw = new StreamWriter(strDir + eOutputFilename.InnerText, false);
+                sw = new StreamWriter(Path.Combine(strDir, eOutputFilename.InnerText), false);
 
                 // The language name is compared upper-cased, so c# and C# both match; any other
-                // value leaves the output file created but empty.
-                switch (eLang.Attributes["name"].Value.ToUpper())
+                // or missing value leaves the output file created but empty.
+                switch (eLang == null ? "" : eLang.GetAttribute("name").ToUpper())
                 {
                     case "C#":
                         sw.WriteLine("using System;");
@@ -242,7 +242,7 @@ namespace VersionGenerator
 
             // Saving last keeps the file in step with the number just written into the source
             // file.
-            _configDoc.Save(strDir + xmlFilename);
+            _configDoc.Save(Path.Combine(strDir, xmlFilename));
         }
     }
 }

@@ -188,6 +188,18 @@ namespace VersionGenerator.Tests
         }
 
         [Fact]
+        public void ConfigNameIsRequiredAndMayBeAbsolute()
+        {
+            Assert.Equal("", Run());
+
+            WriteConfig("absolute.xml", "c++", "1", "0", "3", "absolute.h", "ver");
+
+            Run(Dir + "absolute.xml");
+
+            Assert.Equal("4", ReadConfig("absolute.xml")["buildVersion"].InnerText);
+        }
+
+        [Fact]
         public void EmptyOutputFilenameDoesNotSaveRaisedBuild()
         {
             WriteConfig("nooutput.xml", "c++", "1", "0", "7", "");
