@@ -6,7 +6,7 @@ namespace VersionGenerator
 {
     class VersionGenerator
     {
-        // Conifg Doc
+        // Config Doc
         private XmlDocument _configDoc;
 
         // Version
